@@ -143,13 +143,13 @@ internal sealed class Host
         return save;
     }
 
-    // Starts a story session (or another kind without a save) and loads the region in it
+    // Starts a story session (or another kind without a save) and loads the region in it, whose population the save already holds
     public World Load(string region, SaveState save = null, bool story = true)
     {
         if (story) save ??= NewSave();
         Game = new RainWorldGame(new ProcessManager(RainWorld), save);
         Loader = new WorldLoader(Game, SlugcatStats.Name.White, false, region, Game.overWorld.GetRegion(region), Game.setupValues);
-        return Loader.ReturnWorld(true);
+        return Loader.ReturnWorld(false);
     }
 
     public Room Enter(World world, string room)

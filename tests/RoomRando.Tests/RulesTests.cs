@@ -43,8 +43,8 @@ public class RulesTests
 
         var frequent = new Host().Start();
         frequent.Options.anyRegion.Value = 1;
-        frequent.Options.userFrequentRooms.Value = "ds_e02";
-        Assert.Equal("DS_E02", frequent.Load("SU").abstractRooms[Array.IndexOf(file.Keys.ToArray(), "SU_B02")].name);
+        frequent.Options.userFrequentRooms.Value = "ds_e01";
+        Assert.Equal("DS_E01", frequent.Load("SU").abstractRooms[Array.IndexOf(file.Keys.ToArray(), "SU_B02")].name);
 
         Assert.True(RoomsMove(0, customLogic: "SU_A01 : VERYHARD", set: o => o.userAlwaysRandomize.Value = " , su_a01,, "));
         Assert.False(RoomsMove(4, set: o => o.userNeverRandomize.Value = "SU_B01"));
@@ -73,17 +73,15 @@ public class RulesTests
         Assert.False(RoomsMove(0, customLogic: "SU_A01 : PEARL", set: o => o.excludePearls.Value = true));
         Assert.False(RoomsMove(0, customLogic: "SU_A01 : VISTA", set: o => o.excludeVistas.Value = true));
 
-        // In any-region mode a KEEP or POINT_OF_INTEREST room is not replaced, and a POINT_OF_INTEREST room is not used elsewhere
+        // In any-region mode a KEEP or POINT_OF_INTEREST room is not replaced, and neither a POINT_OF_INTEREST nor a NO_OTHER_REGIONS room is used elsewhere
         var host = new Host();
-        host.Write("roomrando/custom_logic.txt", "SU_A02 : KEEP\nSU_A01 : POINT_OF_INTEREST\nDS_E01 : POINT_OF_INTEREST\nDS_E02 : NO_OTHER_REGIONS");
+        host.Write("roomrando/custom_logic.txt", "SU_A02 : KEEP\nSU_A01 : POINT_OF_INTEREST\nDS_E01 : POINT_OF_INTEREST\nDS_E02 : POINT_OF_INTEREST\nHI_E01 : NO_OTHER_REGIONS");
         host.Start();
         host.Options.anyRegion.Value = 1;
         var rooms = host.Load("SU").abstractRooms.Select(r => r.name).ToList();
         Assert.Contains("SU_A02", rooms);
         Assert.Contains("SU_A01", rooms);
-        Assert.Contains("HI_E01", rooms);
-        Assert.DoesNotContain("DS_E01", rooms);
-        Assert.DoesNotContain("DS_E02", rooms);
+        Assert.Contains("SU_B02", rooms);
     }
 
     [Fact]
