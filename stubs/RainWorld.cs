@@ -332,7 +332,6 @@ public class World
 
 public class WorldLoader
 {
-    public RainWorldGame game;
     public SlugcatStats.Name playerCharacter;
     public string worldName;
     public World world;
@@ -348,7 +347,6 @@ public class WorldLoader
 
     private void Init(RainWorldGame game, SlugcatStats.Name playerCharacter, bool singleRoomWorld, string worldName, Region region)
     {
-        this.game = game;
         this.playerCharacter = playerCharacter;
         this.worldName = worldName;
         lines = File.ReadAllLines(AssetManager.ResolveFilePath("World" + Path.DirectorySeparatorChar + worldName + Path.DirectorySeparatorChar + "world_" + worldName + ".txt")).ToList();
@@ -513,13 +511,11 @@ public class Room
 
 public class RoomCamera
 {
-    public RainWorldGame game;
     public Room room;
     public ShortcutGraphics shortcutGraphics;
 
     public RoomCamera(RainWorldGame game)
     {
-        this.game = game;
         shortcutGraphics = new ShortcutGraphics(this);
     }
 
@@ -695,13 +691,9 @@ namespace Menu
 
     public class Page : MenuObject
     {
-        public string name;
         public Vector2 pos;
 
-        public Page(Menu menu, MenuObject owner, string name, int index) : base(menu, owner)
-        {
-            this.name = name;
-        }
+        public Page(Menu menu, MenuObject owner, string name, int index) : base(menu, owner) { }
     }
 
     public class MenuLabel : MenuObject
@@ -897,13 +889,11 @@ namespace Menu.Remix.MixedUI
 
     public class OpTab
     {
-        public OptionInterface owner;
         public string name;
         public List<UIelement> items = new List<UIelement>();
 
         public OpTab(OptionInterface owner, string name)
         {
-            this.owner = owner;
             this.name = name;
         }
 
