@@ -134,7 +134,6 @@ public class SaveState
     private static readonly System.Random seeds = new System.Random();
 
     public SlugcatStats.Name saveStateNumber;
-    public PlayerProgression progression;
     public int seed;
     public int cycleNumber;
 
@@ -148,7 +147,6 @@ public class SaveState
     private void Init(SlugcatStats.Name saveStateNumber, PlayerProgression progression)
     {
         this.saveStateNumber = saveStateNumber;
-        this.progression = progression;
         seed = seeds.Next(0, 10000);
     }
 
@@ -277,10 +275,8 @@ public class AbstractCreature
 
 public class World
 {
-    public RainWorldGame game;
     public Region region;
     public string name;
-    public bool singleRoomWorld;
     public AbstractRoom[] abstractRooms = new AbstractRoom[0];
     public List<string> DisabledMapRooms = new List<string>();
     public int[] swarmRooms = new int[0];
@@ -292,10 +288,8 @@ public class World
 
     public World(RainWorldGame game, Region region, string name, bool singleRoomWorld)
     {
-        this.game = game;
         this.region = region;
         this.name = name;
-        this.singleRoomWorld = singleRoomWorld;
     }
 
     public AbstractRoom GetAbstractRoom(int room) => abstractRooms.FirstOrDefault(r => r.index == room);
@@ -1024,12 +1018,7 @@ namespace Menu.Remix.MixedUI
 
     public class OpComboBox : UIconfig
     {
-        public List<ListItem> itemList;
-
-        public OpComboBox(Configurable<string> config, Vector2 pos, float width, List<ListItem> list) : base(config, pos)
-        {
-            itemList = list;
-        }
+        public OpComboBox(Configurable<string> config, Vector2 pos, float width, List<ListItem> list) : base(config, pos) { }
     }
 
     public class OpContainer : UIelement
