@@ -499,8 +499,8 @@ public class RoomRando : BaseUnityPlugin
                             if (hasShelter || hasGate)
                             {
                                 if (!logic.ContainsKey(roomName)) logic[roomName] = new();
-                                if (hasShelter && !logic.ContainsKey("SHELTER")) logic[roomName].Add("SHELTER");
-                                if (hasGate && !logic.ContainsKey("GATE")) logic[roomName].Add("GATE");
+                                if (hasShelter && !logic[roomName].Contains("SHELTER")) logic[roomName].Add("SHELTER");
+                                if (hasGate && !logic[roomName].Contains("GATE")) logic[roomName].Add("GATE");
                             }
                         }
                     }
@@ -891,6 +891,7 @@ public class RoomRando : BaseUnityPlugin
                     {
                         specialSuccess = true;
                         swapMap.Add((target, cand));
+                        resumeCreatureSpawns.Add(target);
                         roomPriorityList.Remove(cand.ToUpper());
                         // Remove any removed candidates, so they don't get reused
                         if (fullCandidateList.Contains(cand))
