@@ -957,8 +957,7 @@ public class RoomRando : BaseUnityPlugin
                 for (int j = 0; j < swapMap.Count; j++)
                 {
                     var map = swapMap[j];
-                    var roomName = lines[i];
-                    if (roomName.Contains(map.Item1))
+                    if (lines[i].Contains(map.Item1))
                     {
                         // Swap room name - whole word
                         lines[i] = System.Text.RegularExpressions.Regex.Replace(lines[i], string.Format(@"\b{0}\b", map.Item1), map.Item2);
